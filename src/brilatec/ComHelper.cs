@@ -1,0 +1,12 @@
+using System;
+
+namespace Selletec.ErpLink.Unimicro
+{
+    public static class ComHelper
+    {
+        public static dynamic Create(string progId)
+        {
+            return Activator.CreateInstance(Type.GetTypeFromProgID(progId, true));
+        }
+    }
+}
