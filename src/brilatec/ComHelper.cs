@@ -6,7 +6,7 @@ namespace Selletec.ErpLink.Unimicro
     {
         public static dynamic Create(string progId)
         {
-            return Activator.CreateInstance(Type.GetTypeFromProgID(progId, true));
+            return Activator.CreateInstance(Type.GetTypeFromProgID(progId) ?? Type.GetType(progId + ", Unimicro.Stubs", true));
         }
     }
 }

@@ -71,6 +71,7 @@ namespace Selletec.ErpLink.Unimicro
             if (orderXml == null)
                 throw new ArgumentNullException("orderXml");
             _keys = new Dictionary<string, string>();
+            _orderNumber = null;
 
             try
             {
