@@ -38,7 +38,8 @@ namespace UF_userCDLL
     public class Db
     {
         private const string Schema = @"
-CREATE TABLE IF NOT EXISTS customers (id INTEGER PRIMARY KEY, name TEXT);
+CREATE TABLE IF NOT EXISTS names (id INTEGER PRIMARY KEY, name TEXT);
+CREATE TABLE IF NOT EXISTS customers (id INTEGER PRIMARY KEY, name_id INTEGER, name TEXT);
 CREATE TABLE IF NOT EXISTS addresses (id INTEGER PRIMARY KEY, name_id INTEGER, adr1 TEXT, adr2 TEXT, pcode TEXT, city TEXT, country TEXT, countrycode TEXT, is_post INTEGER, is_delivery INTEGER, description TEXT);
 CREATE TABLE IF NOT EXISTS phones (id INTEGER PRIMARY KEY, name_id INTEGER, number TEXT, description TEXT);
 CREATE TABLE IF NOT EXISTS emails (id INTEGER PRIMARY KEY, name_id INTEGER, email TEXT, description TEXT, is_default INTEGER);
@@ -141,16 +142,17 @@ namespace uf_DebitorLib
             get { return ((UF_userCDLL.UF_userC)us).db; }
         }
 
-        /// <summary>Creates the customer; its row holds the name, so its id is also the name's id.</summary>
+        /// <summary>Creates the customer's name, to which phones, addresses and e-mails belong, then the customer.</summary>
         public int CreateNewCustomer(ref string name, ref int customerId, ref int intresse, ref int neId)
         {
-            customerId = neId = Db.Execute("INSERT INTO customers (name) VALUES (?)", name);
+            neId = Db.Execute("INSERT INTO names (name) VALUES (?)", name);
+            customerId = Db.Execute("INSERT INTO customers (name_id, name) VALUES (?, ?)", neId, name);
             return customerId;
         }
 
         public int GetCustomerNameID(ref int customerId)
         {
-            return customerId;
+            return int.Parse(Db.Read("SELECT CAST(name_id AS TEXT) FROM customers WHERE id = ?", customerId)[0]);
         }
 
         public int CreateNewPhone(ref int neId, ref string phoneNumber, ref string description)

@@ -20,14 +20,15 @@ namespace Unimicro.Tests
         [Fact]
         public void CustomerIsCreatedWithEmailAddressAndPhone()
         {
-            Assert.Equal(0, Import(@"<Root><Customer><Name>Kari</Name><Email default='true'>kari@example.com</Email>
+            Assert.Equal(0, Import(@"<Root><Execute><Sql>INSERT INTO names (name) VALUES ('Ola')</Sql></Execute>
+                <Customer><Name>Kari</Name><Email default='true'>kari@example.com<description>Work</description></Email>
                 <Address IsPost='true'><Adr1>Storgata 1</Adr1><Zip>0155</Zip><City>Oslo</City></Address>
                 <Phone><Number>22 00 00 00</Number></Phone></Customer></Root>"));
 
-            Assert.Equal("1 Kari", Query("SELECT id || ' ' || name AS v FROM customers"));
-            Assert.Equal("1 kari@example.com 1", Query("SELECT name_id || ' ' || email || ' ' || is_default AS v FROM emails"));
-            Assert.Equal("1 Storgata 1 0155 Oslo 1 0", Query("SELECT name_id || ' ' || adr1 || ' ' || pcode || ' ' || city || ' ' || is_post || ' ' || is_delivery AS v FROM addresses"));
-            Assert.Equal("1 22 00 00 00", Query("SELECT name_id || ' ' || number AS v FROM phones"));
+            Assert.Equal("1 2 Kari", Query("SELECT id || ' ' || name_id || ' ' || name AS v FROM customers"));
+            Assert.Equal("2 kari@example.com Work 1", Query("SELECT name_id || ' ' || email || ' ' || description || ' ' || is_default AS v FROM emails"));
+            Assert.Equal("2 Storgata 1 0155 Oslo 1 0", Query("SELECT name_id || ' ' || adr1 || ' ' || pcode || ' ' || city || ' ' || is_post || ' ' || is_delivery AS v FROM addresses"));
+            Assert.Equal("2 22 00 00 00", Query("SELECT name_id || ' ' || number AS v FROM phones"));
         }
 
         [Fact]

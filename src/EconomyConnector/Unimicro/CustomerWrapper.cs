@@ -21,7 +21,7 @@ namespace Selletec.ErpLink.Unimicro
             int intresse = 0;
 
             _log.Debug("CreateNewCustomer( ... )");
-            return new CustomerInfo((int)_component.CreateNewCustomer(ref name, ref customerId, ref intresse, ref neId), customerId);
+            return new CustomerInfo((int)_component.CreateNewCustomer(ref name, ref customerId, ref intresse, ref neId), neId);
         }
 
         public CustomerInfo GetCustomerInfo(int customerId)

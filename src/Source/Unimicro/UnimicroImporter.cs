@@ -209,7 +209,7 @@ namespace Selletec.ErpLink.Unimicro
             {
                 var id = customerWrapper.CreateNewEmail(
                     info, 
-                    emailNode.InnerText,
+                    (string)emailNode.CreateNavigator().Evaluate("string(text())"),
                     XmlHelper.GetChildText(emailNode, "description", false), 
                     XmlHelper.GetBoolAttribute(emailNode, "default", false));
                 SaveComponentKey(emailNode, id.ToString(CultureInfo.InvariantCulture));
