@@ -16,7 +16,7 @@ namespace Selletec.ErpLink.Unimicro
 
             _component = Init(user);
         }
-        #region IOrderWrapper 成员
+        #region IOrderWrapper members
 
         public void SetHeadValue(string field, object value)
         {
@@ -50,9 +50,9 @@ namespace Selletec.ErpLink.Unimicro
         #endregion
 
         /// <summary>
-        /// 初始化订单数据包装类
+        /// Instantiates COM object
         /// </summary>
-        /// <param name="user">用户数据</param>
+        /// <param name="user">User data</param>
         /// <returns></returns>
         private static dynamic Init(dynamic user)
         {

@@ -4,7 +4,7 @@ using log4net;
 namespace Selletec.ErpLink.Unimicro
 {
     /// <summary>
-    /// 包含了uLoginn、UF_userC组件封装
+    /// Wrapper of the uLoginn and UF_userC components
     /// </summary>
     class UnimicroServer
     {
