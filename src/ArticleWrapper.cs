@@ -28,10 +28,10 @@ namespace Selletec.ErpLink.Unimicro
         {
             _log.Debug(string.Format("SetProperty( {0}, '{1}', {2}", articleNo, property, value));
 
-            Object[] propertyArguments = { articleNo, property, value };
+            object[] propertyArguments = { articleNo, property, value };
             var parameterModifiers = new[] { new ParameterModifier(3) { [0] = true, [1] = true, [2] = true } };
             if (!(bool)_component.GetType().InvokeMember("SetProperty",
-                                                      System.Reflection.BindingFlags.InvokeMethod,
+                                                      BindingFlags.InvokeMethod,
                                                       null,
                                                       _component,
                                                       propertyArguments,

@@ -1,13 +1,11 @@
-using System;
-
 namespace Selletec.ErpLink.Unimicro
 {
     internal class CustomerInfo
     {
-        public Int32 Id { get; }
-        public Int32 NameId { get; }
+        public int Id { get; }
+        public int NameId { get; }
 
-        public CustomerInfo(Int32 id, Int32 nameId)
+        public CustomerInfo(int id, int nameId)
         {
             Id = id;
             NameId = nameId;

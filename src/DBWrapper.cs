@@ -44,7 +44,7 @@ namespace Selletec.ErpLink.Unimicro
                 _log.Debug(string.Format("Execute sql: {0}", sql));
             }
 
-            result = (object)_db.getSql(ref sql, ref fieldName, ref result);
+            result = _db.getSql(ref sql, ref fieldName, ref result);
 
             if ( writeLog )
             {

@@ -37,8 +37,7 @@ namespace Selletec.ErpLink.Unimicro
             {
                 throw new Exception((string)_component.m_error);
             }
-            int orderID = _component.ordrenr;
-            return orderID;
+            return _component.ordrenr;
         }
 
         public void AddRow()
